@@ -417,8 +417,9 @@ namespace BelriVel.BackupRestoreDatabase
                             }
 
                             // Adds the Ortems databases linked to eSigip applications of this
-                            // licensee; rows gathered for earlier licensees stay in dtOrtemsChild,
-                            // which is never cleared here.
+                            // licensee; rows gathered for earlier licensees are cleared first, so
+                            // they are not added again under this one.
+                            dtOrtemsChild.Clear();
                             ManageOrtemsDatabase(conReader, dtChild, ref dtOrtemsChild, backUpType, company);
 
                             for (int p = 0; p < dtOrtemsChild.Rows.Count; p++)
@@ -926,6 +927,41 @@ namespace BelriVel.BackupRestoreDatabase
             {
                 errorMessage.Append(fex.Message);
                 return false;
+            }
+            finally
+            {
+                if (reader != null)
+                {
+                    reader.Close();
+                    reader.Dispose();
+                }
+                cmd.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Elenco dei set di backup contenuti nel file di backup (posizione, database, descrizione)
+        /// </summary>
+        public static DataTable ReadBackupSets(OleDbConnection con, string strFileBackup, StringBuilder errorMessage)
+        {
+            OleDbCommand cmd = new OleDbCommand();
+            OleDbDataReader reader = null;
+            DataTable dtSets = new DataTable();
+
+            try
+            {
+                cmd.Connection = con;
+                cmd.CommandTimeout = 0;
+                cmd.CommandText = "RESTORE HEADERONLY FROM DISK = ?";
+                cmd.Parameters.AddWithValue("@file", strFileBackup);
+                reader = cmd.ExecuteReader();
+                dtSets.Load(reader);
+                return dtSets;
+            }
+            catch (Exception fex)
+            {
+                errorMessage.Append(fex.Message);
+                return dtSets;
             }
             finally
             {

@@ -665,7 +665,7 @@ namespace BelriVel.BackupRestoreDatabase
             return typeBackup;
         }
 
-        private static string GetDescriptionFromEnumValue(Enum value)
+        internal static string GetDescriptionFromEnumValue(Enum value)
         {
             // Indexing [0] needs a DescriptionAttribute on every BackupType member; a member
             // without one throws here instead of falling back to its name.

@@ -113,16 +113,9 @@ namespace BelriVel.BackupRestoreDatabase
             node.Tag = "1";
             try
             {
-                if (ListMode == enListMode.enListModeDir)
-                {
-                    cmd.CommandText = "exec master.dbo.xp_subdirs ?";
-                }
-                else
-                {
-                    // Depth 1 and file flag 1 list files as well as folders, with a "file" column
-                    // set to 1 for files.
-                    cmd.CommandText = "exec master.dbo.xp_dirtree ?, 1, 1";
-                }
+                // Depth 1 and file flag 1 list files as well as folders, with a "file" column set
+                // to 1 for files; in folder mode the loop below skips the files.
+                cmd.CommandText = "exec master.dbo.xp_dirtree ?, 1, 1";
                 cmd.Parameters.Add("@path", OleDbType.VarWChar).Value = GetPath(node);
                 cmd.Connection = con;
                 cmd.CommandTimeout = 0;
@@ -154,7 +147,7 @@ namespace BelriVel.BackupRestoreDatabase
                 }
                 if (ListMode == enListMode.enListModeDir)
                 {
-                    // Sorting is only needed in folder mode, where the result holds folders alone.
+                    // Sorting is only needed in folder mode, where the tree holds folders alone.
                     tvServer.Sort();
                 }
                 tvServer.TopNode = topNode;
