@@ -23,6 +23,8 @@ namespace System.Data.OleDb
     public class OleDbConnection : IDisposable
     {
         internal SqlConnection Inner = new SqlConnection();
+        // Kept apart: SqlClient drops the password from Inner.ConnectionString once it is open.
+        internal string SqlConnectionString;
         private string connectionString = string.Empty;
 
         public string ConnectionString
@@ -31,9 +33,13 @@ namespace System.Data.OleDb
             set
             {
                 connectionString = value;
-                Inner.ConnectionString = ToSqlClient(value);
+                SqlConnectionString = ToSqlClient(value);
+                Inner.ConnectionString = SqlConnectionString;
             }
         }
+
+        /// <summary>The last reader opened on this connection, still open until its caller closes it.</summary>
+        internal SqlDataReader ActiveReader;
 
         public ConnectionState State { get { return Inner.State; } }
 
@@ -119,20 +125,44 @@ namespace System.Data.OleDb
 
         public OleDbDataReader ExecuteReader()
         {
-            return OleDbConnection.Run(() => new OleDbDataReader(Prepare().ExecuteReader()));
+            return OleDbConnection.Run(() =>
+            {
+                SqlCommand cmd = Prepare();
+                SqlDataReader reader = cmd.Connection == Connection.Inner ? cmd.ExecuteReader() : cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                if (cmd.Connection == Connection.Inner)
+                {
+                    Connection.ActiveReader = reader;
+                }
+                return new OleDbDataReader(reader);
+            });
         }
 
         public object ExecuteScalar()
         {
-            return OleDbConnection.Run(() => Prepare().ExecuteScalar());
+            return OleDbConnection.Run(() => Finish(Prepare(), c => c.ExecuteScalar()));
         }
 
         public int ExecuteNonQuery()
         {
-            return OleDbConnection.Run(() => Prepare().ExecuteNonQuery());
+            return OleDbConnection.Run(() => Finish(Prepare(), c => c.ExecuteNonQuery()));
         }
 
         public void Dispose() { }
+
+        private T Finish<T>(SqlCommand cmd, Func<SqlCommand, T> call)
+        {
+            try
+            {
+                return call(cmd);
+            }
+            finally
+            {
+                if (cmd.Connection != Connection.Inner)
+                {
+                    cmd.Connection.Dispose();
+                }
+            }
+        }
 
         /// <summary>
         /// Builds the SqlCommand: each '?' outside quoted text and brackets becomes @p0, @p1, ...
@@ -165,6 +195,14 @@ namespace System.Data.OleDb
                 }
             }
             var cmd = new SqlCommand(sql.ToString(), Connection == null ? null : Connection.Inner);
+            // Like sqloledb, a command on a connection whose reader is still open runs on an
+            // implicit second connection to the same database.
+            if (Connection != null && Connection.ActiveReader != null && !Connection.ActiveReader.IsClosed)
+            {
+                cmd.Connection = new SqlConnection(Connection.SqlConnectionString);
+                cmd.Connection.Open();
+                cmd.Connection.ChangeDatabase(Connection.Inner.Database);
+            }
             cmd.CommandTimeout = CommandTimeout;
             for (int i = 0; i < marker && i < Parameters.Items.Count; i++)
             {
