@@ -1,8 +1,9 @@
 // SQL Server stand-in (stubs/): the server side of the statements that the program sends. Each
 // database is a SQLite file (Mono.Data.Sqlite) registered in master.dbo.sysdatabases with a
-// Windows-style physical name; a drive letter maps to a folder under the data folder (C:\Data\x.mdf
-// is DATA_FOLDER/C/Data/x.mdf). T-SQL is translated for SQLite; USE, EXEC of the xp_ procedures,
-// BACKUP, RESTORE, IF, ALTER DATABASE and CREATE DATABASE are done here.
+// Windows-style physical name, reported as C:/Data/x.mdf; a drive letter maps to a folder under
+// the data folder (C:\Data\x.mdf is DATA_FOLDER/C/Data/x.mdf). T-SQL is translated for SQLite;
+// USE, EXEC of the xp_ procedures, BACKUP, RESTORE, IF, ALTER DATABASE and CREATE DATABASE are
+// done here.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -112,21 +113,30 @@ namespace SqlServerStandIn
         /// <summary>C:\a\b becomes ROOT/C/a/b; a path without a drive letter has no place here (null).</summary>
         public string ToHost(string windowsPath)
         {
-            Match m = Regex.Match(windowsPath ?? "", @"^([A-Za-z]):(\\.*)?$");
+            Match m = Regex.Match(windowsPath ?? "", @"^([A-Za-z]):([\\/].*)?$");
             if (!m.Success)
             {
                 return null;
             }
-            string rest = m.Groups[2].Value.Trim('\\');
+            string rest = m.Groups[2].Value;
             string path = Path.Combine(Root, m.Groups[1].Value.ToUpperInvariant());
-            foreach (string part in rest.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string part in rest.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 path = Path.Combine(path, part);
             }
             return path;
         }
 
-        public IEnumerable<string> Drives()
+        /// <summary>
+        /// Physical names are kept and reported with '/' (C:/Data/x.mdf): Windows takes either
+        /// separator, and the program, running under Mono on Linux, splits file names only at '/'.
+        /// </summary>
+        public static string Physical(string path)
+        {
+            return path.Replace('\\', '/');
+        }
+
+                public IEnumerable<string> Drives()
         {
             return Directory.GetDirectories(Root).Select(Path.GetFileName).Where(d => d.Length == 1 && char.IsLetter(d[0])).OrderBy(d => d);
         }
@@ -160,7 +170,7 @@ namespace SqlServerStandIn
                 using (var con = OpenMaster())
                 using (var cmd = new SqliteCommand("select name from sysdatabases where filename = @f collate nocase or logfile = @f collate nocase", con))
                 {
-                    cmd.Parameters.AddWithValue("@f", physical);
+                    cmd.Parameters.AddWithValue("@f", Physical(physical));
                     return cmd.ExecuteScalar() as string;
                 }
             }
@@ -174,8 +184,8 @@ namespace SqlServerStandIn
                 using (var cmd = new SqliteCommand("insert or replace into sysdatabases (name, filename, logfile) values (@n, @d, @l)", con))
                 {
                     cmd.Parameters.AddWithValue("@n", database);
-                    cmd.Parameters.AddWithValue("@d", dataFile);
-                    cmd.Parameters.AddWithValue("@l", logFile);
+                    cmd.Parameters.AddWithValue("@d", Physical(dataFile));
+                    cmd.Parameters.AddWithValue("@l", Physical(logFile));
                     cmd.ExecuteNonQuery();
                 }
                 Generation++;
