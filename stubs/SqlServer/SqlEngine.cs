@@ -160,8 +160,6 @@ namespace SqlServerStandIn
 
         public bool Exists(string database) { return Find(database) != null; }
 
-        public string CanonicalName(string database) { return Find(database)[0]; }
-
         /// <summary>The database that uses this physical file, if any.</summary>
         public string UserOfFile(string physical)
         {
@@ -321,12 +319,13 @@ namespace SqlServerStandIn
 
         private StatementResult Use(string database)
         {
-            if (!catalog.Exists(database))
+            string[] entry = catalog.Find(database);
+            if (entry == null)
             {
                 throw new SqlFailure(new SqlError(911, 16, "Database '" + database + "' does not exist. Make sure that the name is entered correctly."));
             }
             var result = new StatementResult { OldDatabase = Database };
-            Database = catalog.CanonicalName(database);
+            Database = entry[0];
             result.NewDatabase = Database;
             result.Messages.Add(new SqlError(5701, 0, "Changed database context to '" + Database + "'.") { State = 1 });
             return result;

@@ -99,7 +99,8 @@ namespace SqlServerStandIn
                         }
                         break;
                     case SqlBatch:
-                        Send(Execute(Encoding.Unicode.GetString(payload, SkipHeaders(payload), payload.Length - SkipHeaders(payload)), null, false));
+                        int text = SkipHeaders(payload);
+                        Send(Execute(Encoding.Unicode.GetString(payload, text, payload.Length - text), null, false));
                         break;
                     case Rpc:
                         Send(DoRpc(payload));
@@ -220,7 +221,8 @@ namespace SqlServerStandIn
             {
                 database = "master";
             }
-            if (!catalog.Exists(database))
+            string[] entry = catalog.Find(database);
+            if (entry == null)
             {
                 w.Message(false, new SqlError(4060, 11, "Cannot open database \"" + database + "\" requested by the login. The login failed."));
                 w.Message(false, new SqlError(18456, 14, "Login failed for user '" + user + "'.") { State = 1 });
@@ -228,7 +230,7 @@ namespace SqlServerStandIn
                 Send(w);
                 return false;
             }
-            Session = new Session(catalog, user) { Database = catalog.CanonicalName(database) };
+            Session = new Session(catalog, user) { Database = entry[0] };
             loginDatabase = Session.Database;
             w.EnvChange(1, Session.Database, "master");
             w.Message(true, new SqlError(5701, 0, "Changed database context to '" + Session.Database + "'.") { State = 2 });
