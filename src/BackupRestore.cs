@@ -53,15 +53,19 @@ namespace BelriVel.BackupRestoreDatabase
                 }
                 return bRes;
             }
-            catch
+            catch (Exception fex)
+            {
+                errorMessage.Append(fex.Message);
+                return bRes;
+            }
+            finally
             {
                 if (reader != null)
                 {
                     reader.Close();
                     reader.Dispose();
                 }
-
-                return bRes;
+                SqlUtil.DisconnectSQLServer(ref conReader);
             }
         }
 
@@ -92,7 +96,8 @@ namespace BelriVel.BackupRestoreDatabase
                 cmd.Connection = conReader;
                 cmd.CommandTimeout = 0;
                 cmd.CommandText = strSql.ToString();
-                reader = cmd.ExecuteReader();
+                // The caller closes the reader, and with it this method's connection.
+                reader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 
                 return reader;
             }
@@ -106,6 +111,7 @@ namespace BelriVel.BackupRestoreDatabase
                     reader.Dispose();
                 }
                 cmd.Dispose();
+                SqlUtil.DisconnectSQLServer(ref conReader);
 
                 return reader;
             }
@@ -187,15 +193,17 @@ namespace BelriVel.BackupRestoreDatabase
             catch (Exception fex)
             {
                 errorMessage.Append(fex.Message);
-
+                return dtData;
+            }
+            finally
+            {
                 if (reader != null)
                 {
                     reader.Close();
                     reader.Dispose();
                 }
                 cmd.Dispose();
-
-                return dtData;
+                SqlUtil.DisconnectSQLServer(ref conReader);
             }
         }
 
@@ -569,7 +577,7 @@ namespace BelriVel.BackupRestoreDatabase
                                     // reread the same index.
                                     for (int j = 0; j < nColSize; j++)
                                     {
-                                        sDBName = (String)dtOrtems.Rows[j]["CompanyCode"];
+                                        sDBName = dtOrtems.Rows[j]["CompanyCode"].ToString();
 
                                         if (SqlUtil.ExistDatabase(con, sDBName))
                                         {
@@ -1010,12 +1018,16 @@ namespace BelriVel.BackupRestoreDatabase
                 else
                 {
                     // Leggo il path dal databse master
+                    reader.Close();
                     return GetDBPathName(con, "master");
                 }
             }
             catch
             {
-                // Leggo il path dal databse master
+                // Leggo il path dal databse master; the registry reader is closed first, since the
+                // fallback query runs on the same connection.
+                if (reader != null)
+                    reader.Close();
                 return GetDBPathName(con, "master");
             }
             finally

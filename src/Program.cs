@@ -340,6 +340,7 @@ namespace BelriVel.BackupRestoreDatabase
                 {
                     if (SqlUtil.ExistDatabase(dbConn, ArgumentSessionDb) == false)
                     {
+                        SqlUtil.DisconnectSQLServer(ref dbConn);
                         errMessage.Append("Database di sessione indicato nel parametro -N inesistente.");
 
                         //scrivo il log di errore
@@ -353,6 +354,7 @@ namespace BelriVel.BackupRestoreDatabase
 
                         return;
                     }
+                    SqlUtil.DisconnectSQLServer(ref dbConn);
                 }
             }
 
@@ -504,6 +506,8 @@ namespace BelriVel.BackupRestoreDatabase
                                         lic = dr["Code"].ToString();
                                     }//end while
                                 }//end if
+                                // Closing the reader also closes the connection behind it.
+                                dr.Close();
                             }//end if
 
                         }//end if
@@ -993,11 +997,11 @@ namespace BelriVel.BackupRestoreDatabase
                 }
                 else
                 {
-                    // Either "-" or "/" starts an option, but only outside quotes; inside quotes
-                    // they are part of the value.
+                    // Either "-" or "/" starts an option, but only outside quotes and at the start
+                    // of an argument; inside quotes or a value they are part of the value.
                     if (strCurChar == "-" || strCurChar == "/")
                     {
-                        if (!inString)
+                        if (!inString && (n == 0 || commandline.Substring(n - 1, 1) == " "))
                         {
                             bparChar = true;
                             bIsChar = false;

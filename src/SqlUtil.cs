@@ -494,6 +494,12 @@ namespace BelriVel.BackupRestoreDatabase
 			{
 				errorMessage.Append(e.Message);
 			}
+			finally
+			{
+				// Closing the reader also closes the connection that ReadLicensor opened for it.
+				if (rdr != null)
+					rdr.Close();
+			}
 			return retValue;
 		}
 		/// <summary>
@@ -550,11 +556,16 @@ namespace BelriVel.BackupRestoreDatabase
 			{
 				// log dell'eccezione
 				errorMessage.Append(e.Message);
+			}
+			finally
+			{
 				if (rdr != null)
 				{
 					rdr.Close();
 					rdr.Dispose();
 				}
+				cmd.Dispose();
+				SqlUtil.DisconnectSQLServer(ref conn);
 			}
 			return retValue;
 		}

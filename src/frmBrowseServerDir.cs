@@ -66,6 +66,8 @@ namespace BelriVel.BackupRestoreDatabase
                     n1.Tag = "0";
                 }
             }
+            // Closed here: the folder queries run later on the same connection.
+            rs.Close();
             root.Expand();
         }
 
@@ -154,8 +156,10 @@ namespace BelriVel.BackupRestoreDatabase
                 tvServer.ResumeLayout();
                 tvServer.EndUpdate();
             }
-            catch
+            catch (Exception ex)
             {
+                tvServer.EndUpdate();
+                MessageBox.Show(ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
         }
 
@@ -328,7 +332,8 @@ namespace BelriVel.BackupRestoreDatabase
                     AddUserNetPath(netPath);
                 }
             }
-            frm.Close();
+            // A form shown with ShowDialog is not disposed by Close.
+            frm.Dispose();
         }
     }
 }

@@ -125,10 +125,15 @@ namespace System.Data.OleDb
 
         public OleDbDataReader ExecuteReader()
         {
+            return ExecuteReader(CommandBehavior.Default);
+        }
+
+        public OleDbDataReader ExecuteReader(CommandBehavior behavior)
+        {
             return OleDbConnection.Run(() =>
             {
                 SqlCommand cmd = Prepare();
-                SqlDataReader reader = cmd.Connection == Connection.Inner ? cmd.ExecuteReader() : cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                SqlDataReader reader = cmd.ExecuteReader(cmd.Connection == Connection.Inner ? behavior : behavior | CommandBehavior.CloseConnection);
                 if (cmd.Connection == Connection.Inner)
                 {
                     Connection.ActiveReader = reader;

@@ -46,7 +46,8 @@ namespace BackupRestoreDatabase.Tests
         public void LicenseeBackupSavesOnlyThatLicenseesDatabases()
         {
             string log;
-            string[] result = Backup("Licensee", "-BL -LLICOLD", out log);
+            // A dash inside a value belongs to it: -DC:\Licensee-Old\ is one folder.
+            string[] result = Backup("Licensee-Old", "-BL -LLICOLD", out log);
 
             Assert.EndsWith("#LICOLD.bck", result[0]);
             Assert.Equal(new[] { "1 ESAFramework_LICOLD", "2 esa_old" }, result.Skip(1));
