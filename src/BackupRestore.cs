@@ -21,7 +21,7 @@ namespace BelriVel.BackupRestoreDatabase
         public static dInfoMessage infoMsg;
         private static StreamWriter srwLog;
         private static TextWriter tw = null;
-        #region sezione 01
+
         /// <summary>
         /// Lettura della ALRILIXSession
         /// </summary>
@@ -662,9 +662,7 @@ namespace BelriVel.BackupRestoreDatabase
             }
             return alrilixFrameworkVersion;
         }
-        #endregion
 
-        #region sezione 2
         /// <summary>
         /// Generazione del file di backup
         /// </summary>
@@ -839,9 +837,7 @@ namespace BelriVel.BackupRestoreDatabase
             string text = Convert.ToString(value);
             return text == null ? string.Empty : text.Replace("'", "''");
         }
-        #endregion
 
-        #region sezione 03
         /// <summary>
         /// Ripristino di un database dal file di backup
         /// </summary>
@@ -1254,9 +1250,6 @@ namespace BelriVel.BackupRestoreDatabase
             }
         }
 
-        #endregion
-
-        #region sezione 04
         #region metodi ESAFRAMEWORK
         /// <summary>
         /// Read the product name (Release) in app.config file <add key="Product" value="*****"/>
@@ -1398,7 +1391,6 @@ namespace BelriVel.BackupRestoreDatabase
             foreach (string rowText in Program.ShowTextualHelp().ToString().Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
                 WriteLog(backupRestoreLog, "INFO", rowText);
         }
-        #endregion
         #endregion
     }
 }
