@@ -485,16 +485,16 @@ namespace BelriVel.BackupRestoreDatabase
             // Controlli per l'utilizzo del modulo Ortems
             for (int i = 0; i < dtAppl.Rows.Count; i++)
             {
-                object warrObj = dtAppl.Rows[i]["ApplicationType"];
-                if (warrObj != null)
+                object applicationTypeObj = dtAppl.Rows[i]["ApplicationType"];
+                if (applicationTypeObj != null)
                 {
-                    String sApplicationType = Convert.ToString(warrObj);
+                    String sApplicationType = Convert.ToString(applicationTypeObj);
                     if (sApplicationType.CompareTo("eSigip") == 0)
                     {
-                        object nameWarrObj = dtAppl.Rows[i]["DBName"];
-                        if (nameWarrObj != null)
+                        object dbNameObj = dtAppl.Rows[i]["DBName"];
+                        if (dbNameObj != null)
                         {
-                            string sDBName = Convert.ToString(nameWarrObj);
+                            string sDBName = Convert.ToString(dbNameObj);
 
                             bool bExistDatabase = true;
                             // An empty name or a database missing on the server rules the
