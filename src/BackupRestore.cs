@@ -899,16 +899,14 @@ namespace BelriVel.BackupRestoreDatabase
                 strSql = "restore database " + QuoteName(strDatabase) + " from disk = " + SqlUtil.SQLFmt(strFileBackup) +
                         " with file = " + nFilePos.ToString() + ", nounload, recovery, replace ";
 
-                int i;
                 // Each logical file is moved into the target folder and keeps only its original
                 // file name: "C:\Old\Db1.mdf" with folder "D:\Data\" becomes "D:\Data\Db1.mdf".
-                for (i = 0; i < listDataLogic.Count; i++)
-                    strSql = strSql + ", move " + SqlUtil.SQLFmt(listDataLogic[i].ToString()) + " to " +
+                for (int i = 0; i < listDataLogic.Count; i++)
+                    strSql = strSql + ", move " + SqlUtil.SQLFmt(listDataLogic[i]) + " to " +
                         SqlUtil.SQLFmt(strPathServer + Path.GetFileName(listDataPhysical[i]));
 
-                int j;
-                for (j = 0; j < listLogLogic.Count; j++)
-                    strSql = strSql + ", move " + SqlUtil.SQLFmt(listLogLogic[j].ToString()) + " to " +
+                for (int j = 0; j < listLogLogic.Count; j++)
+                    strSql = strSql + ", move " + SqlUtil.SQLFmt(listLogLogic[j]) + " to " +
                         SqlUtil.SQLFmt(strPathServer + Path.GetFileName(listLogPhysical[j]));
 
                 cmd.Connection = con;
@@ -1331,9 +1329,7 @@ namespace BelriVel.BackupRestoreDatabase
         private static string SetTimeStamp()
         {
             // Uses the local time in the current culture's default format.
-            string dateTimeNow = DateTime.Now.ToString();
-
-            return dateTimeNow;
+            return DateTime.Now.ToString();
         }
 
         /// <summary>

@@ -190,8 +190,7 @@ namespace BelriVel.BackupRestoreDatabase
             #region Inizializiamo le Variabili
 
             StringBuilder errMessage = new StringBuilder();
-            BackupType typeBackup = new BackupType();
-            typeBackup = BackupType.NonImpostato;
+            BackupType typeBackup = BackupType.NonImpostato;
 
             string strCommandLine = GetCommandLine();
 
@@ -225,7 +224,7 @@ namespace BelriVel.BackupRestoreDatabase
             {
                 // Without a writable log there is nowhere to record the outcome, so the run stops
                 // here.
-                ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
                 Application.Exit(); //ANNULLIAMO OPERAZIONE
                 return;
             }
@@ -235,7 +234,7 @@ namespace BelriVel.BackupRestoreDatabase
             {
                 // A missing session database name is logged but does not stop the run; -N can
                 // still supply it later.
-                ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
             }
 
             //CONTROLLO PARAMETRI. I - Parametri in input non riconosciuti
@@ -246,7 +245,7 @@ namespace BelriVel.BackupRestoreDatabase
                 if (OptionControl.VerifyBackUpArguments(args, errMessage) == true)
                 {
                     //scrivo il log di errore
-                    ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                    ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                     #region chiudo l'applicazione correttamente
 
@@ -276,7 +275,7 @@ namespace BelriVel.BackupRestoreDatabase
                     {
                         //scrivo il log di errore
                         errMessage.Append("Errore in fase di connessione.");
-                        ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                        ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                         #region chiudo l'applicazione correttamente
 
@@ -300,7 +299,7 @@ namespace BelriVel.BackupRestoreDatabase
                 if (!(Directory.Exists(parentDirLog)) || parentDirLog == "\\")
                 {
                     errMessage.Append("La directory di LOG indicata non è valida/esistente. Valore passato: " + parentDirLog);
-                    ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                    ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                     #region chiudo l'applicazione correttamente
 
@@ -319,7 +318,7 @@ namespace BelriVel.BackupRestoreDatabase
                 if (!(Directory.Exists(parentDirBck)) || parentDirBck == "\\")
                 {
                     errMessage.Append("La directory di BACKUP indicata non è valida/esistente. Valore passato: " + parentDirBck);
-                    ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                    ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                     #region chiudo l'applicazione correttamente
 
@@ -344,7 +343,7 @@ namespace BelriVel.BackupRestoreDatabase
                         errMessage.Append("Database di sessione indicato nel parametro -N inesistente.");
 
                         //scrivo il log di errore
-                        ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                        ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                         #region chiudo l'applicazione correttamente
 
@@ -384,7 +383,7 @@ namespace BelriVel.BackupRestoreDatabase
                     errMessage.Append("Non è stato indicato il tipo di backup nel parametro -B.");
 
                     //scrivo il log di errore
-                    ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                    ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                     #region chiudo l'applicazione correttamente
 
@@ -406,7 +405,7 @@ namespace BelriVel.BackupRestoreDatabase
                         errMessage.Append("Non è stato indicato il licenziatario nel parametro -L.");
 
                         //scrivo il log di errore
-                        ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                        ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                         #region chiudo l'applicazione correttamente
 
@@ -425,7 +424,7 @@ namespace BelriVel.BackupRestoreDatabase
                             errMessage.Append("Licenziatario indicato nel parametro -L inesistente.");
 
                             //scrivo il log di errore
-                            ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                            ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                             #region chiudo l'applicazione correttamente
 
@@ -444,7 +443,7 @@ namespace BelriVel.BackupRestoreDatabase
                         errMessage.Append("Non è stato indicato il database aziendale nel parametro -L.");
 
                         //scrivo il log di errore
-                        ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                        ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                         #region chiudo l'applicazione correttamente
 
@@ -463,7 +462,7 @@ namespace BelriVel.BackupRestoreDatabase
                             errMessage.Append("Database aziendale indicato nel parametro -L inesistente.");
 
                             //scrivo il log di errore
-                            ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                            ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                             #region chiudo l'applicazione correttamente
 
@@ -492,8 +491,7 @@ namespace BelriVel.BackupRestoreDatabase
                         //creo il nome prefisso
                         if (typeBackup == BackupType.Aziendale)
                         {
-                            OleDbDataReader dr = null;
-                            dr = BackupRestore.ReadLicensor(ArgumentServer, ArgumentUser, ArgumentPassword, tmpDbSession, ArgumentBoolWinAut, errMessage);
+                            OleDbDataReader dr = BackupRestore.ReadLicensor(ArgumentServer, ArgumentUser, ArgumentPassword, tmpDbSession, ArgumentBoolWinAut, errMessage);
                             if (dr != null)
                             {
                                 if (dr.HasRows)
@@ -525,7 +523,7 @@ namespace BelriVel.BackupRestoreDatabase
                     errMessage.Append("Il tipo backup richiesto non è valido");
 
                     //scrivo il log di errore
-                    ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                    ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                     #region chiudo l'applicazione correttamente
 
@@ -568,11 +566,11 @@ namespace BelriVel.BackupRestoreDatabase
                 BackupRestore.GetAvailableDatabaseList(Server, User, Password, SessionDb, bWinAut, typeBackup, lic, cDb, out dbList, errMessage);
 
                 #region ESEGUO OPERAZIONE DI BACKUP
-                if (!BackupRestore.Backup(dbList, User, Password, bWinAut, completeBackupFileName, OverwriteBck, GetDescriptionFromEnumValue((Enum)typeBackup), backupRestoreLog, errMessage))
+                if (!BackupRestore.Backup(dbList, User, Password, bWinAut, completeBackupFileName, OverwriteBck, GetDescriptionFromEnumValue(typeBackup), backupRestoreLog, errMessage))
                 {
                     errMessage.Append("Errore durante il backup dei database.");
                     //scrivo il log di errore
-                    ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                    ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                     #region chiudo l'applicazione correttamente
 
@@ -596,7 +594,7 @@ namespace BelriVel.BackupRestoreDatabase
             {
                 errMessage.Append("Errore durante il backup automatico.");
                 //scrivo il log di errore
-                ManageStandardError(GetDescriptionFromEnumValue((Enum)typeBackup), strCommandLine, backupRestoreLog, errMessage);
+                ManageStandardError(GetDescriptionFromEnumValue(typeBackup), strCommandLine, backupRestoreLog, errMessage);
 
                 #region chiudo l'applicazione correttamente
 
@@ -871,12 +869,11 @@ namespace BelriVel.BackupRestoreDatabase
         /// </remarks>
         private static string GetCommandLine()
         {
-            string strCommandLine = "";
             bool inString = false;
             string strChar = "";
 
             //*** Get the entire command line
-            strCommandLine = System.Environment.CommandLine.Trim();
+            string strCommandLine = System.Environment.CommandLine.Trim();
 
             //*** Remove the executable from the command line
             int n = 0;
@@ -971,7 +968,6 @@ namespace BelriVel.BackupRestoreDatabase
         {
             int n = 0;
             string strCurChar = "";
-            string strReturn = "";
             bool bparChar = false;
             string strParam = "";
             bool inString = false;
@@ -1035,9 +1031,7 @@ namespace BelriVel.BackupRestoreDatabase
                 } //end if - if
             } //end for
 
-            strReturn = strParam;
-
-            return strReturn;
+            return strParam;
         } //end fnc _GetCommandLinePar
 
         /// <summary>
@@ -1048,11 +1042,9 @@ namespace BelriVel.BackupRestoreDatabase
         /// <returns></returns>
         private static string GetRegistryKey(string valueKey, string valueKeyName)
         {
-            String myValue = String.Empty;
             // A missing value returns the "" default; a missing key returns null. Either way the
             // caller's IsNullOrEmpty check catches it.
-            myValue = (String)Registry.GetValue(valueKey, valueKeyName, "");
-            return myValue;
+            return (String)Registry.GetValue(valueKey, valueKeyName, "");
         }//end func
         #endregion
 
@@ -1132,8 +1124,7 @@ namespace BelriVel.BackupRestoreDatabase
         {
             // The log shares the backup name's timestamp or day, e.g.
             // "BackupAuto#2020-01-31#08-05-09.log".
-            string str = System.IO.Path.GetFileNameWithoutExtension(GetBackUpFileName(typeBackUp, lic, cDb)) + ".log";
-            return str;
+            return System.IO.Path.GetFileNameWithoutExtension(GetBackUpFileName(typeBackUp, lic, cDb)) + ".log";
         }
 
         /// <summary>
@@ -1142,7 +1133,6 @@ namespace BelriVel.BackupRestoreDatabase
         /// <returns></returns>
         public static string GetLogFileNameFull(BackupType typeBackUp, String lic, String cDb)
         {
-            string strFileName = string.Empty;
             string strFileNameFull = GetLogFileName(typeBackUp, lic, cDb);
 
             //preparo il percorso per memorizzare il log
@@ -1161,9 +1151,7 @@ namespace BelriVel.BackupRestoreDatabase
                 System.IO.Directory.CreateDirectory(parentFolder);
             }
 
-            strFileName = System.IO.Path.Combine(parentFolder, strFileNameFull);
-
-            return strFileName;
+            return System.IO.Path.Combine(parentFolder, strFileNameFull);
         }
 
         /// <summary>
